@@ -130,5 +130,19 @@ namespace IntegrationProject1.Tests
             Exception noFields = Assert.Throws<Exception>(() => unmarked.Run(data));
             Assert.Contains("ExcelFieldAttribute", noFields.Message);
         }
+
+        [Fact]
+        public void ExampleWritesOneRowPerLineOfTheFile()
+        {
+            string input = Path.GetTempFileName();
+            File.WriteAllLines(input, new[] { "Acme,3,19.99,2026-12-01", "Globex,12,1250.5,2026-12-14" });
+            Example.Program.Main(new[] { input, input + ".xls" });
+            ISheet sheet = new HSSFWorkbook(File.OpenRead(input + ".xls")).GetSheetAt(0);
+
+            Assert.Equal("Date", Text(sheet, 0, 3));
+            Assert.Equal(1250.5, sheet.GetRow(2).GetCell(2).NumericCellValue);
+            Assert.Equal(new DateTime(2026, 12, 1), sheet.GetRow(1).GetCell(3).DateCellValue);
+            Assert.Equal(2, sheet.LastRowNum);
+        }
     }
 }
