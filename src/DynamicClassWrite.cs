@@ -107,6 +107,9 @@ namespace Generated.IntegrationProject1
         }
         public override void Run(IData data)
         {
+            Excel.Application excel = null;
+            Excel._Workbook wb = null;
+            Excel._Worksheet ws = null;
             try
             {
                 if (!data.Exists(InputVariable))
@@ -156,9 +159,6 @@ namespace Generated.IntegrationProject1
 
                 bool outputFieldNamesOnFirstRow = OutputFieldNamesOnFirstRow;
                 // create an excel app
-                Excel.Application excel = null;
-                Excel._Workbook wb = null;
-                Excel._Worksheet ws = null;
                 ExcelEngine xls = null;
                 IWorkbook workbook = null;
                 IWorksheet sheet = null;
@@ -279,6 +279,8 @@ namespace Generated.IntegrationProject1
                     // path.
                     workbook.SaveAs(ms, ExcelSaveType.SaveAsXLS);
                     result.Contents = ms.ToArray();
+                    workbook.Close();
+                    xls.Dispose();
                     if (IsDebugEnabled)
                     {
                         LogDebug(data, "Workbook saved");
@@ -357,6 +359,7 @@ namespace Generated.IntegrationProject1
                     result.Contents = br.ReadBytes((int)fi.Length);
                     br.Close();
                     fs.Close();
+                    File.Delete(tempFile);
 
                 }
                 data[ResultVariableName] = result;
@@ -366,6 +369,25 @@ namespace Generated.IntegrationProject1
                 if (IsErrorEnabled)
                 {
                     LogError(data, "Exception at Run method with message : " + ex.Message);
+                }
+                // A run that stops after Excel started closes the workbook unsaved, quits Excel and
+                // releases its objects, so the hidden Excel process does not keep running.
+                if (excel != null)
+                {
+                    if (wb != null)
+                    {
+                        wb.Close(false, null, null);
+                    }
+                    excel.Quit();
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(excel);
+                    if (ws != null)
+                    {
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(ws);
+                    }
+                    if (wb != null)
+                    {
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(wb);
+                    }
                 }
                 throw ex;
             }

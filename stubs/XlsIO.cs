@@ -13,13 +13,20 @@ namespace Syncfusion.XlsIO
         SaveAsXLS
     }
 
-    public class ExcelEngine
+    public class ExcelEngine : IDisposable
     {
         private readonly ExcelApplication _Excel = new ExcelApplication();
 
         public ExcelApplication Excel
         {
             get { return _Excel; }
+        }
+
+        /// <summary>
+        /// The engine holds nothing of its own here; each workbook is released by its Close.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 
@@ -51,6 +58,8 @@ namespace Syncfusion.XlsIO
         IWorksheet ActiveSheet { get; }
 
         void SaveAs(Stream stream, ExcelSaveType saveType);
+
+        void Close();
     }
 
     public interface IWorksheet
@@ -98,6 +107,11 @@ namespace Syncfusion.XlsIO
         public void SaveAs(Stream stream, ExcelSaveType saveType)
         {
             _Book.Write(stream, true);
+        }
+
+        public void Close()
+        {
+            _Book.Close();
         }
 
         internal ICell Cell(int row, int column)
