@@ -3,7 +3,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.IO;
 using System.Reflection;
-using System.Text;
 using Excel;
 using LogicBase.Core;
 using LogicBase.Core.Data;
@@ -155,7 +154,6 @@ namespace Generated.IntegrationProject1
                 FileDataType result = new FileDataType();
                 // Sets the stored file name only. The workbook bytes go into Contents.
                 result.FileName = (string)OutputFileName.GetValue(data);
-                StringBuilder sb = new StringBuilder();
 
                 bool outputFieldNamesOnFirstRow = OutputFieldNamesOnFirstRow;
                 // create an excel app
