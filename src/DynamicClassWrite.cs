@@ -153,7 +153,7 @@ namespace Generated.IntegrationProject1
 
                 FileDataType result = new FileDataType();
                 // Sets the stored file name only. The workbook bytes go into Contents.
-                result.FileName = (string)OutputFileName.GetValue(data);
+                result.FileName = outputFileName;
 
                 bool outputFieldNamesOnFirstRow = OutputFieldNamesOnFirstRow;
                 // create an excel app
